@@ -1,0 +1,11 @@
+namespace calbeTia
+{
+    public class ClsOrder
+    {
+        public string symbol;
+        public string bs;
+        public decimal qty;
+        public decimal price;
+        public string orderId;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace calbeTia
+{
+    public class QuoteEntry
+    {
+        public DateTime timestamp;
+        public string symbol;
+        public decimal price;
+    }
+}

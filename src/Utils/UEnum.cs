@@ -1,0 +1,28 @@
+namespace calbeTia
+{
+    public enum enum日周期
+    {
+        每天,
+        星期一,
+        星期二,
+        星期三,
+        星期四,
+        星期五,
+        星期六,
+        星期日,
+        每n分
+    }
+    public enum enum狀態
+    {
+        空手,
+        作多,
+        作空,
+        停止,
+        策略
+    }
+    public enum enum貨幣
+    { 
+        BTC,
+        ETH
+    }
+}
