@@ -23,6 +23,9 @@ namespace calbeTia
                     if (value is double || value is long) { value = Convert.ToDecimal(value); break; }
                     if (value.GetType().Name == "Int64") { value = Convert.ToDecimal(value); break; }
                     break;
+                case "Int32":
+                    value = Convert.ToInt32(value);
+                    break;
                 case "arx策略":
                     value = (arx策略)Convert.ToInt32(value);
                     break;
@@ -31,6 +34,30 @@ namespace calbeTia
                     break;
             }
             pi.SetValue(obj, value, null);
+        }
+        public static bool IsPercent(string s)
+        {
+            return s.EndsWith("%") && decimal.TryParse(s.TrimEnd('%'), out _);
+        }
+        public static decimal Percent(string s)
+        {
+            return decimal.Parse(s.TrimEnd('%')) / 100;
+        }
+        public static bool IsPoint(string s)
+        {
+            return decimal.TryParse(s, out _);
+        }
+        public static decimal Point(string s)
+        {
+            return decimal.Parse(s);
+        }
+        public static string TimeString(DateTime dt)
+        {
+            return dt.ToString("yyyy-MM-dd HH:mm:ss");
+        }
+        public static string FormatString(string fmt, params object[] args)
+        {
+            return ClsFormat.FormatStringArgs(fmt, args);
         }
         public static decimal PctOrPt(decimal price, string ratio_or_point)
         {

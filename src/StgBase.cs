@@ -1,6 +1,7 @@
 using Binance.API.Csharp.Client.Models.WebSocket;
 using Google.Cloud.Firestore;
 using Newtonsoft.Json;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Reflection;
 
@@ -26,6 +27,35 @@ namespace calbeTia
         [JsonIgnore]
         public decimal unitSize { get { return Global.unitSize; } }
         public string 啟動時間 { get; set; }
+        public string 任務啟動時間 { get; set; }
+        // fields, not properties: LoadDocument reports them, as stored lists, and goes on
+        public List<StgItemBase> 子策略群 = new List<StgItemBase>();
+        public List<ClsTradeRecord> 交易記錄群 = new List<ClsTradeRecord>();
+        public ClsArx策略 arx策略 = new ClsArx策略();
+        [JsonIgnore]
+        public bool 實單;
+        [JsonIgnore]
+        public List<Dictionary<string, object>> list記錄;
+        [JsonIgnore]
+        public ConcurrentQueue<QuoteEntry> QuoteQueue = new ConcurrentQueue<QuoteEntry>();
+        [JsonIgnore]
+        public ClsItemData StgItemData = new ClsItemData();
+        public int CalcQty()
+        {
+            return 子策略群.Sum(x => x.下單數);
+        }
+        public Dictionary<string, object> GetDictFromObject(object obj)
+        {
+            return JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(obj));
+        }
+        public void PgmExit(string msg)
+        {
+            Program.ProgramExit(0, msg);
+        }
+        public void 程式停止(string msg)
+        {
+            PgmExit(msg);
+        }
         public virtual void Start()
         {
             實單 = 模式 == "實單" ? true : false;
@@ -133,6 +163,20 @@ namespace calbeTia
         {
             await Task.Delay(1);
             return;
+        }
+    }
+    // the strategy's record in the task document
+    public class ClsArx策略
+    {
+        public decimal 初始基準點 { get; set; }
+        public async Task UpdateFirestoreStg(List<StgItemBase> 子策略群, List<Dictionary<string, object>> 記錄)
+        {
+            await Global.firestore.SetTaskExt(new Dictionary<string, object>
+            {
+                { "初始基準點", 初始基準點 },
+                { "子策略群", 子策略群 },
+                { "記錄", 記錄 },
+            });
         }
     }
 }

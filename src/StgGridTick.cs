@@ -19,6 +19,9 @@ namespace calbeTia
         public decimal BNBPrice { get; set; }
         [JsonIgnore]
         public decimal tickSize { get; set; }
+        bool 初始;
+        bool 翻滾掛單;
+        decimal cMaxDD;
         
         public StgGridTick() : base()
         {

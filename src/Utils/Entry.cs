@@ -7,5 +7,13 @@ namespace calbeTia
         public decimal qty;
         public decimal price;
         public string orderId;
+        public static ClsOrder Create(decimal price, string bs, decimal tickSize, decimal precision)
+        {
+            return new ClsOrder
+            {
+                bs = bs,
+                price = bs == "Buy" ? ClsUtil.Floor(price, tickSize) : ClsUtil.Ceiling(price, tickSize),
+            };
+        }
     }
 }

@@ -9,4 +9,8 @@ namespace calbeTia
         public string symbol;
         public decimal price;
     }
+    public class ClsItemData
+    {
+        public decimal Close;
+    }
 }

@@ -25,4 +25,22 @@ namespace calbeTia
         BTC,
         ETH
     }
+    public enum arx策略
+    {
+    }
+    public enum arx狀態
+    {
+    }
+    public enum enum_Svr_OP
+    {
+        SetStrategy
+    }
+    public enum enum_StrategyType
+    {
+        Grid
+    }
+    public enum enum_bot_action
+    {
+        Stop
+    }
 }
