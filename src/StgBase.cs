@@ -28,7 +28,7 @@ namespace calbeTia
         public decimal unitSize { get { return Global.unitSize; } }
         public string 啟動時間 { get; set; }
         public string 任務啟動時間 { get; set; }
-        // fields, not properties: LoadDocument reports them, as stored lists, and goes on
+        // fields, not properties: LoadDocument reports their stored lists as not found and goes on
         public List<StgItemBase> 子策略群 = new List<StgItemBase>();
         public List<ClsTradeRecord> 交易記錄群 = new List<ClsTradeRecord>();
         public ClsArx策略 arx策略 = new ClsArx策略();
