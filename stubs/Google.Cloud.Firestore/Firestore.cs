@@ -56,7 +56,6 @@ namespace Google.Cloud.Firestore
     {
         readonly JObject json;
         internal DocumentSnapshot(JObject json) { this.json = json; }
-        public bool Exists => json != null;
         // integers come as long, fractions as double, maps as dictionaries and arrays as lists, as Firestore gives them
         public Dictionary<string, object> ToDictionary() => json == null ? null : (Dictionary<string, object>)Value(json);
         static object Value(JToken token) => token switch
