@@ -64,7 +64,7 @@ namespace calbeTia
             decimal dec = 0;
             if (ClsUtil.IsPercent(ratio_or_point))
             {
-                return Math.Round(price * ClsUtil.Percent(ratio_or_point), MidpointRounding.AwayFromZero);
+                return price * ClsUtil.Percent(ratio_or_point);
             }
             else if (ClsUtil.IsPoint(ratio_or_point))
             {
@@ -102,13 +102,15 @@ namespace calbeTia
         }
         public static decimal Ceiling(decimal d, decimal minPoint)
         {
-            if ((decimal)d > 0) return ClsUtil.Round((decimal)(ClsUtil.Round((decimal)d, minPoint) + minPoint), minPoint);
+            decimal r = ClsUtil.Round((decimal)d, minPoint);
+            if ((decimal)d > 0) return r < d ? ClsUtil.Round((decimal)(r + minPoint), minPoint) : r;
             else return ClsUtil.Round((decimal)d, minPoint);
         }
         public static decimal Floor(decimal d, decimal minPoint)
         {
+            decimal r = ClsUtil.Round((decimal)d, minPoint);
             if ((decimal)d < 0) return ClsUtil.Round((decimal)(ClsUtil.Round((decimal)d, minPoint) - minPoint), minPoint);
-            else return ClsUtil.Round((decimal)d, minPoint);
+            else return r > d ? ClsUtil.Round((decimal)(r - minPoint), minPoint) : r;
         }
         public static async Task TeleString(string info)
         {

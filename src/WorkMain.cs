@@ -44,6 +44,7 @@ namespace calbeTia
                 orders = TakeOrders();
             }
             await (orders ?? TakeOrders());
+            await streams; // a stream that failed stops here with its error, not as a normal end
             await stg.DoStopStrategy();
         }
         async Task TakeOrders()

@@ -55,18 +55,25 @@ public class StrategyTests
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
+            RedirectStandardError = true,
             WorkingDirectory = dir,
         };
         start.Environment["FIRESTORE_DIR"] = dir;
-        using var bot = Process.Start(start);
-        bot.StandardInput.Write(File.ReadAllText(Path.Combine(root, "stubs", "feed.jsonl")));
-        bot.StandardInput.Close();
-        var output = bot.StandardOutput.ReadToEnd();
-        bot.WaitForExit();
+        var feed = File.ReadAllText(Path.Combine(root, "stubs", "feed.jsonl"));
+        (int, string) Run(string input)
+        {
+            using var bot = Process.Start(start);
+            bot.StandardInput.Write(input);
+            bot.StandardInput.Close();
+            var output = bot.StandardOutput.ReadToEnd() + bot.StandardError.ReadToEnd();
+            bot.WaitForExit();
+            return (bot.ExitCode, output);
+        }
+        var (code, output) = Run(feed);
 
-        Assert.Equal(0, bot.ExitCode);
+        Assert.Equal(0, code);
         Assert.Contains("掛買單 price=91850.0", output);
-        Assert.Contains("掛賣單 price=92300.1", output);
+        Assert.Contains("掛賣單 price=92300.0", output);
         Assert.Contains("記錄,1001,BTCUSDT,BUY,FILLED,0.001,91950.0,0", output);
         Assert.Contains("買進 FILLED 0.001@91950.0", output);
         Assert.Contains("賣出 FILLED 0.001@92050.1", output);
@@ -76,6 +83,10 @@ public class StrategyTests
         Assert.Contains("初始對價", notices);
         Assert.Contains("立馬收工", notices);
         Assert.Contains("\"action\": \"Stop\"", File.ReadAllText(Directory.GetFiles(Path.Combine(dir, Global.topicClient)).Single()));
+
+        (code, output) = Run(feed + "{\"e\":\"aggTrade\",\n"); // the stream breaks off
+        Assert.NotEqual(0, code);
+        Assert.Contains("JsonReaderException", output);
     }
 
     [Fact]
@@ -91,8 +102,8 @@ public class StrategyTests
     }
 
     [Theory]
-    [InlineData(false, "100", "掛買單 price=900.0", "掛賣單 price=1200.1")] // fixed points from StgItemData.Close 1000
-    [InlineData(true, "0.5", "掛買單 price=1990.0", "掛賣單 price=2020.1")] // dynamic 0.5% of the quote 2000
+    [InlineData(false, "100", "掛買單 price=900.0", "掛賣單 price=1200.0")] // fixed points from StgItemData.Close 1000
+    [InlineData(true, "0.01", "掛買單 price=1999.8", "掛賣單 price=2000.4")] // dynamic 0.01% of the quote 2000
     public void LayGrid(bool fromQuote, string step, string lowestBuy, string highestSell)
     {
         Global.setting.RbQuote.Checked = fromQuote;
@@ -123,13 +134,13 @@ public class StrategyTests
         Global.setting.EdFixPoint.Text = "10";
         Global.agent.QuotePrice = 500.0m;
         Assert.Contains("掛買單 price=495.0", Capture(stg.MovePriceUp));
-        Assert.Contains("掛賣單 price=510.1", Capture(stg.MovePriceDown));
+        Assert.Contains("掛賣單 price=510.0", Capture(stg.MovePriceDown));
     }
 
     [Fact]
     public void PriceRules()
     {
-        Assert.Equal(15m, ClsUtil.PctOrPt(1000, "1.5%"));
+        Assert.Equal(1.5m, ClsUtil.PctOrPt(1000, "0.15%"));
         Assert.Equal(100m, ClsUtil.PctOrPt(1000, "100"));
         Assert.Equal(0m, ClsUtil.PctOrPt(1000, "abc"));
         Assert.Equal(2m, ClsUtil.PctOrPtR(1000, "2"));
@@ -138,8 +149,8 @@ public class StrategyTests
 
         Assert.Equal(100.2m, ClsUtil.Round(100.15m, 0.1m));
         Assert.Equal(100m, ClsUtil.Round(100.4m, 0));
-        Assert.Equal((100.3m, -100.2m), (ClsUtil.Ceiling(100.15m, 0.1m), ClsUtil.Ceiling(-100.15m, 0.1m)));
-        Assert.Equal((100.2m, -100.3m), (ClsUtil.Floor(100.15m, 0.1m), ClsUtil.Floor(-100.15m, 0.1m)));
+        Assert.Equal((100.2m, 100.1m, -100.2m), (ClsUtil.Ceiling(100.15m, 0.1m), ClsUtil.Ceiling(100.1m, 0.1m), ClsUtil.Ceiling(-100.15m, 0.1m)));
+        Assert.Equal((100.1m, 100.1m, -100.3m), (ClsUtil.Floor(100.19m, 0.1m), ClsUtil.Floor(100.1m, 0.1m), ClsUtil.Floor(-100.15m, 0.1m)));
     }
 
     [Fact]
