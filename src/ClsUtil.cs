@@ -104,12 +104,12 @@ namespace calbeTia
         {
             decimal r = ClsUtil.Round((decimal)d, minPoint);
             if ((decimal)d > 0) return r < d ? ClsUtil.Round((decimal)(r + minPoint), minPoint) : r;
-            else return ClsUtil.Round((decimal)d, minPoint);
+            else return r;
         }
         public static decimal Floor(decimal d, decimal minPoint)
         {
             decimal r = ClsUtil.Round((decimal)d, minPoint);
-            if ((decimal)d < 0) return ClsUtil.Round((decimal)(ClsUtil.Round((decimal)d, minPoint) - minPoint), minPoint);
+            if ((decimal)d < 0) return ClsUtil.Round((decimal)(r - minPoint), minPoint);
             else return r > d ? ClsUtil.Round((decimal)(r - minPoint), minPoint) : r;
         }
         public static async Task TeleString(string info)
