@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using Google.Cloud.Firestore;
-using AsyncCollection;
+using Nito.AsyncEx;
 using Binance.API.Csharp.Client.Models.WebSocket;
 
 namespace calbeTia
