@@ -98,19 +98,19 @@ namespace calbeTia
         {
             int decimalPlaces = 0;
             if (minPoint != 0M) decimalPlaces = (int)(Math.Round(Math.Log10(Convert.ToDouble(minPoint)), MidpointRounding.AwayFromZero) * -1);
-            return Math.Round((decimal)d, decimalPlaces, MidpointRounding.AwayFromZero);
+            return Math.Round(d, decimalPlaces, MidpointRounding.AwayFromZero);
         }
         public static decimal Ceiling(decimal d, decimal minPoint)
         {
-            decimal r = ClsUtil.Round((decimal)d, minPoint);
-            if ((decimal)d > 0) return r < d ? ClsUtil.Round((decimal)(r + minPoint), minPoint) : r;
+            decimal r = ClsUtil.Round(d, minPoint);
+            if (d > 0) return r < d ? ClsUtil.Round(r + minPoint, minPoint) : r;
             else return r;
         }
         public static decimal Floor(decimal d, decimal minPoint)
         {
-            decimal r = ClsUtil.Round((decimal)d, minPoint);
-            if ((decimal)d < 0) return ClsUtil.Round((decimal)(r - minPoint), minPoint);
-            else return r > d ? ClsUtil.Round((decimal)(r - minPoint), minPoint) : r;
+            decimal r = ClsUtil.Round(d, minPoint);
+            if (d < 0) return ClsUtil.Round(r - minPoint, minPoint);
+            else return r > d ? ClsUtil.Round(r - minPoint, minPoint) : r;
         }
         public static async Task TeleString(string info)
         {

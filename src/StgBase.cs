@@ -58,7 +58,7 @@ namespace calbeTia
         }
         public virtual void Start()
         {
-            實單 = 模式 == "實單" ? true : false;
+            實單 = 模式 == "實單";
             啟動時間 = ClsUtil.TimeString(DateTime.Now);
             foreach (var item in 子策略群)
             {

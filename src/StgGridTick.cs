@@ -29,7 +29,7 @@ namespace calbeTia
 
         public StgItemGridTick CreateStgItem(DateTime dt, decimal price)
         {
-            var sti = new StgItemGridTick
+            return new StgItemGridTick
             {
                 xStg = this,
                 啟動 = true,
@@ -42,7 +42,6 @@ namespace calbeTia
                 啟動時間 = "",
                 停止時間 = "",
             };
-            return sti;
         }
         public void StopStgItem(StgItemGridTick sti)
         {
@@ -80,8 +79,7 @@ namespace calbeTia
                 refPrice = StgItemData.Close;
             }
             base.Start();
-            var task = PutGridOrders(refPrice);
-            task.GetAwaiter().GetResult();
+            PutGridOrders(refPrice).GetAwaiter().GetResult();
         }
         public override async Task ExecQuote(QuoteEntry qe)
         {
@@ -113,9 +111,9 @@ namespace calbeTia
 
                 decimal gridSize = 0;
                 if (Global.setting.RbFixPoint.Checked)
-                    gridSize = (decimal)ClsUtil.PctOrPt(price, $"{Global.setting.EdFixPoint.Text}");
+                    gridSize = ClsUtil.PctOrPt(price, $"{Global.setting.EdFixPoint.Text}");
                 else if (Global.setting.RbDynamicPercent.Checked)
-                    gridSize = (decimal)ClsUtil.PctOrPtR(price, $"{Global.setting.EdDynamicPercent.Text}");
+                    gridSize = ClsUtil.PctOrPtR(price, $"{Global.setting.EdDynamicPercent.Text}");
                 if (gridSize <= 0) return;
 
                 gridSize = gridSize / 2; // 2021/5/3 測式單邊
@@ -129,10 +127,8 @@ namespace calbeTia
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        var item = ClsOrder.Create(yy, "Buy", this.tickSize, Global.tradePrecision);
-                        li.Add(item);
-                        decimal priceString = ClsUtil.Floor(yy, tickSize);
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + priceString);
+                        li.Add(ClsOrder.Create(yy, "Buy", this.tickSize, Global.tradePrecision));
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + ClsUtil.Floor(yy, tickSize));
                         Console.Write(Environment.NewLine);
                     }
                 }
@@ -147,10 +143,8 @@ namespace calbeTia
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        var item = ClsOrder.Create(yy, "Sell", this.tickSize, Global.tradePrecision);
-                        li.Add(item);
-                        decimal priceString = ClsUtil.Ceiling(yy, tickSize);
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + priceString);
+                        li.Add(ClsOrder.Create(yy, "Sell", this.tickSize, Global.tradePrecision));
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + ClsUtil.Ceiling(yy, tickSize));
                         Console.Write(Environment.NewLine);
                     }
                 }

@@ -38,7 +38,7 @@ namespace calbeTia
         {
             if (this.狀態 == enum狀態.空手) return 0;
             int m = this.狀態 == enum狀態.作多 ? 1 : -1;
-            return (qPrice - 價格) * (decimal)this.下單數 * m;
+            return (qPrice - 價格) * this.下單數 * m;
         }
         public decimal 手續費 { get; set; }
         public int 交易次數 { get; set; }
