@@ -118,33 +118,33 @@ namespace calbeTia
 
                 gridSize = gridSize / 2; // 2021/5/3 測式單邊
                 // 下方掛單
-                decimal marginTop = 掛單距離 * gridSize;
-                decimal lineTop = price - marginTop;
+                decimal marginBottom = 掛單距離 * gridSize;
+                decimal lineBottom = price - marginBottom;
                 Console.WriteLine("買單2");
                 Console.WriteLine(string.Format(
                     "{0:F" + Global.tradePrecision + "}", price - (listStgItem.Where(x => x.啟動).Count() + 1) * gridSize));
-                for (decimal yy = price - gridSize; yy > lineTop - gridSize; yy -= gridSize)
+                for (decimal gridPrice = price - gridSize; gridPrice > lineBottom - gridSize; gridPrice -= gridSize)
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        li.Add(ClsOrder.Create(yy, "Buy", this.tickSize, Global.tradePrecision));
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + ClsUtil.Floor(yy, tickSize));
+                        li.Add(ClsOrder.Create(gridPrice, "Buy", this.tickSize, Global.tradePrecision));
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + ClsUtil.Floor(gridPrice, tickSize));
                         Console.Write(Environment.NewLine);
                     }
                 }
                 // 上方掛單
                 gridSize = gridSize * 2;// 2021/5/3 測式單邊
-                decimal marginBottom = 掛單距離 * gridSize;
-                decimal lineBottom = price + marginBottom;
+                decimal marginTop = 掛單距離 * gridSize;
+                decimal lineTop = price + marginTop;
                 Console.WriteLine("賣單2");
                 Console.WriteLine(string.Format(
                     "{0:F" + Global.tradePrecision + "}", price + (listStgItem.Where(x => x.啟動).Count() + 1) * gridSize));
-                for (decimal yy = price + gridSize; yy < lineBottom + gridSize; yy += gridSize)
+                for (decimal gridPrice = price + gridSize; gridPrice < lineTop + gridSize; gridPrice += gridSize)
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        li.Add(ClsOrder.Create(yy, "Sell", this.tickSize, Global.tradePrecision));
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + ClsUtil.Ceiling(yy, tickSize));
+                        li.Add(ClsOrder.Create(gridPrice, "Sell", this.tickSize, Global.tradePrecision));
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + ClsUtil.Ceiling(gridPrice, tickSize));
                         Console.Write(Environment.NewLine);
                     }
                 }
