@@ -127,8 +127,9 @@ namespace calbeTia
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        li.Add(ClsOrder.Create(gridPrice, "Buy", this.tickSize, Global.tradePrecision));
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + ClsUtil.Floor(gridPrice, tickSize));
+                        var item = ClsOrder.Create(gridPrice, "Buy", this.tickSize, Global.tradePrecision);
+                        li.Add(item);
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛買單 price=" + item.price);
                         Console.Write(Environment.NewLine);
                     }
                 }
@@ -143,8 +144,9 @@ namespace calbeTia
                 {
                     for (int cc = 0; cc < unitSize; cc++)
                     {
-                        li.Add(ClsOrder.Create(gridPrice, "Sell", this.tickSize, Global.tradePrecision));
-                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + ClsUtil.Ceiling(gridPrice, tickSize));
+                        var item = ClsOrder.Create(gridPrice, "Sell", this.tickSize, Global.tradePrecision);
+                        li.Add(item);
+                        Console.Write($"{Global.agent.QuoteTime.ToString("yyyy-MM-dd HH:mm:ss.fff")} price={Global.agent.QuotePrice} 掛賣單 price=" + item.price);
                         Console.Write(Environment.NewLine);
                     }
                 }
